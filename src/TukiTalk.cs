@@ -335,7 +335,8 @@ public class TukiTalk : MonoBehaviour
     }
 
     public void StartRecordingVideo()
-    {        
+    {
+        StartCoroutine("StartRecordingVideoRoutine");
     }
 
     IEnumerator StartRecordingVideoRoutine()

@@ -188,6 +188,24 @@ public class JobTests
     }
 
     [Fact]
+    public void VideoOfThePlaybackIsRecordedThenOfferedForSharing()
+    {
+        Take(2, 1);
+        Send("talk", "StartRecordingVideo");
+        PlayerLoop.Run(0.1f);
+        Assert.True(Kamcord.IsRecording());
+        Assert.Equal(1, Count("start VIDEO_RECORDING_ON"));
+        PlayerLoop.Run(3);
+        Assert.False(Kamcord.IsRecording());
+        Assert.Equal(1, Count("end VIDEO_RECORDING_ON"));
+        GameObject share = GameObject.Find("share");
+        Assert.Equal("make movie", share.GetComponent<UISprite>().spriteName);
+        Assert.True(share.GetComponent<UIButtonColor>().enabled && share.GetComponent<UIButtonScale>().enabled);
+        Assert.True(Active("shareglow"));
+        Assert.Equal(TukiAnimationState.IDLE, manager.tukiAnimationState);
+    }
+
+    [Fact]
     public void MuteSilencesPlaybackEncouragementAndTheSpriteReset()
     {
         Send("mute", "OnClick");
