@@ -8,20 +8,16 @@ public class Popup : MonoBehaviour
 {
     public float popInTime = 0.25f;
 
-    private float _elapsed = 0.25f;
-
     public void Reset()
     {
-        _elapsed = 0.0f;
         transform.localScale = Vector3.zero;
     }
 
     void Update()
     {
-        if (_elapsed < popInTime)
+        if (transform.localScale.x < 1.0f)
         {
-            _elapsed += Time.deltaTime;
-            transform.localScale = Vector3.one * Mathf.Min(1.0f, _elapsed / popInTime);
+            transform.localScale = Vector3.one * Mathf.Min(1.0f, transform.localScale.x + Time.deltaTime / popInTime);
         }
     }
 }

@@ -219,7 +219,6 @@ namespace UnityEngine
     {
         internal static double now;
 
-        public static float time { get { return (float)now; } }
         public static float deltaTime { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }
     }
 
