@@ -217,6 +217,9 @@ public class TukiTalk : MonoBehaviour
             yield return 0;
         } 
         
+        // At RECORDING_MAX_TIME the button is still on; flip it off as a second tap would.
+        if (RecordButtonNew.instace.state)
+            RecordButtonNew.instace.OnClick();
         shouldRecord = false;
 
         if (Microphone.IsRecording(Microphone.devices[MICROPHONE_DEVICE_NUMBER]) && !shouldRecord)
@@ -301,6 +304,7 @@ public class TukiTalk : MonoBehaviour
             Debug.Log("stopped recording microphone");
             RecordButtonNew.instace.OnClick();
             StopCoroutine("StartRecording");    
+            isRecording = false;
         }
         else
         {

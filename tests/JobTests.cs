@@ -95,6 +95,7 @@ public class JobTests
         Send("record", "OnClick");
         PlayerLoop.Run(30.1f);
         Assert.False(MicOn);
+        Assert.False(button.state || Active("glow") || Active("endhint"));
         PlayerLoop.Run(0.6f);
         Assert.Equal(29.8f, Audio.clip.length, 1);
     }
@@ -163,7 +164,7 @@ public class JobTests
         PlayerLoop.Run(1);
         Send("talk", "OnApplicationPause", true);
         Assert.False(MicOn);
-        Assert.False(button.state || Active("glow") || Active("endhint"));
+        Assert.False(button.state || Active("glow") || Active("endhint") || TukiTalk.isRecording);
         Assert.Equal(TukiAnimationState.IDLE, manager.tukiAnimationState);
         PlayerLoop.Run(2);
         Assert.Equal(0, Count("listeningend.ogv"));
