@@ -8,7 +8,7 @@ public class RecordButtonNew : MonoBehaviour
     public const string ON_IMAGE_NAME = "Speaking_Button-Pink";
     public const string OFF_IMAGE_NAME = "Speaking_Button";
 
-    public static RecordButtonNew instace;
+    public static RecordButtonNew instance;
 
     public Popup startRecordingPopup;
     public Popup endRecordingPopup;
@@ -20,9 +20,9 @@ public class RecordButtonNew : MonoBehaviour
 
     void Awake()
     {
-        if(instace == null)
+        if(instance == null)
         {
-            instace = this;
+            instance = this;
         }
     }
 

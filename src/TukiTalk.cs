@@ -218,8 +218,8 @@ public class TukiTalk : MonoBehaviour
         } 
         
         // At RECORDING_MAX_TIME the button is still on; flip it off as a second tap would.
-        if (RecordButtonNew.instace.state)
-            RecordButtonNew.instace.OnClick();
+        if (RecordButtonNew.instance.state)
+            RecordButtonNew.instance.OnClick();
         shouldRecord = false;
 
         if (Microphone.IsRecording(Microphone.devices[MICROPHONE_DEVICE_NUMBER]) && !shouldRecord)
@@ -281,9 +281,9 @@ public class TukiTalk : MonoBehaviour
         audio.bypassEffects = true;
         idleTime = 0.0f;
         if(StaticData.currentGameState == GameState.DRAMA)
-        if(RecordButtonNew.instace.startRecordingPopup != null)
+        if(RecordButtonNew.instance.startRecordingPopup != null)
         {
-            RecordButtonNew.instace.startRecordingPopup.gameObject.SetActive(true);
+            RecordButtonNew.instance.startRecordingPopup.gameObject.SetActive(true);
         }
         yield return 0;
         
@@ -302,7 +302,7 @@ public class TukiTalk : MonoBehaviour
         {
             Microphone.End(Microphone.devices[MICROPHONE_DEVICE_NUMBER]);
             Debug.Log("stopped recording microphone");
-            RecordButtonNew.instace.OnClick();
+            RecordButtonNew.instance.OnClick();
             StopCoroutine("StartRecording");    
             isRecording = false;
         }

@@ -27,7 +27,7 @@ public class JobTests
         Microphone.input = voice;
         Program.Open();
         manager = VideoAnimationManager.instance;
-        button = RecordButtonNew.instace;
+        button = RecordButtonNew.instance;
     }
 
     static void Send(string objectName, string methodName, object value = null)
