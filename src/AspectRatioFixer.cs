@@ -12,18 +12,18 @@ public class AspectRatioFixer : MonoBehaviour
 
     void Start()
     {
-        StrechCameraToFullScreen();
+        StretchCameraToFullScreen();
     }
 
     /// <summary>
     /// The height parameter comes before the width.
     /// </summary>
-    public static void StrechCameraToFullScreen(Camera camera, float initialAspectHeight, float initialAspectWidth)
+    public static void StretchCameraToFullScreen(Camera camera, float initialAspectHeight, float initialAspectWidth)
     {
         camera.aspect = (Screen.width + initialAspectWidth * 10000) / (Screen.height + initialAspectHeight * 10000) * (1f + Mathf.Abs(camera.rect.width * 10000  - camera.rect.height * 10000) / 10000);
     }
 
-    void StrechCameraToFullScreen()
+    void StretchCameraToFullScreen()
     {
         Camera camera = GetComponent<Camera>();
 

@@ -57,7 +57,7 @@ public class JobTests
     {
         Camera camera = GameObject.Find("camera").GetComponent<Camera>();
         Assert.Equal(1.5f, camera.aspect, 2);
-        AspectRatioFixer.StrechCameraToFullScreen(camera, 1080, 1920);
+        AspectRatioFixer.StretchCameraToFullScreen(camera, 1080, 1920);
         Assert.Equal(1.778f, camera.aspect, 2);
     }
 
