@@ -26,7 +26,7 @@ public class TukiTalk : MonoBehaviour
     private float dbValue;
     private float pitchValue;
     private float time;
-    private float recordingTimer = 30.0f;
+    private float recordingTimer = RECORDING_MAX_TIME;
 
 
     private float encourageDelay = 6.0f;
@@ -128,7 +128,7 @@ public class TukiTalk : MonoBehaviour
 
         // Parabolic correction of the peak bin needs both neighbours, so the first and last bins
         // are skipped.
-        if (maxN > 0 && maxN < 1023)
+        if (maxN > 0 && maxN < SAMPLECOUNT - 1)
         {
             float dL = spectrum[maxN - 1] / spectrum[maxN];
             float dR = spectrum[maxN + 1] / spectrum[maxN];
@@ -136,7 +136,7 @@ public class TukiTalk : MonoBehaviour
         }
         // Each of the 1024 bins covers half the sample rate divided by 1024, e.g. 44100 gives
         // about 21.5 Hz per bin.
-        pitchValue = freqN * (sampleRate / 2) / 1024;
+        pitchValue = freqN * (sampleRate / 2) / SAMPLECOUNT;
     }
 
     /// <summary>
@@ -145,8 +145,8 @@ public class TukiTalk : MonoBehaviour
     /// </summary>
     float HumanFreq(float fLow, float fHigh)
     {
-        int n1 = (int)Mathf.Floor(fLow * 1024 * 2 / sampleRate);
-        int n2 = (int)Mathf.Floor(fHigh * 1024 * 2 / sampleRate);
+        int n1 = (int)Mathf.Floor(fLow * SAMPLECOUNT * 2 / sampleRate);
+        int n2 = (int)Mathf.Floor(fHigh * SAMPLECOUNT * 2 / sampleRate);
         float sum = 0;
         for (int i = n1; i <= n2; i++)
         {
@@ -239,7 +239,7 @@ public class TukiTalk : MonoBehaviour
         tukiClip.GetData(data, 0);
         finalClip.SetData(data, 0);
         audio.clip = finalClip;
-        recordingTimer = 30.0f;
+        recordingTimer = RECORDING_MAX_TIME;
         audio.loop = false;
 
         if(!MuteButton.mute)
