@@ -83,7 +83,7 @@ public class TukiTalk : MonoBehaviour
         }
 
         Application.targetFrameRate = 60;
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         ListMicrophoneDevices();
     }
